@@ -66,7 +66,7 @@ namespace SupremaXpassConnector
                 {
                     BSSDK.BSLogRecord tempRecord =
                        (BSSDK.BSLogRecord)Marshal.PtrToStructure(
-                       new IntPtr(ptrRecords.ToInt32() + (z * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)))), typeof(BSSDK.BSLogRecord));
+                       new IntPtr(ptrRecords.ToInt64() + (z * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)))), typeof(BSSDK.BSLogRecord));
                     
                     if (!(tempRecord.userID == 0 || tempRecord.eventType == BSSDK.BS_LOG_EVENT_NO_RECORD))
                     {
@@ -553,15 +553,15 @@ namespace SupremaXpassConnector
 
                 for (int x = 0; x < numOfUsers; x++)
                 {
-                    userData[x] = (BSSDK.BEUserHdr)Marshal.PtrToStructure(new IntPtr(ptrUserInfoStructures.ToInt32() + (x * Marshal.SizeOf(typeof(BSSDK.BEUserHdr)))), typeof(BSSDK.BEUserHdr));
+                    userData[x] = (BSSDK.BEUserHdr)Marshal.PtrToStructure(new IntPtr(ptrUserInfoStructures.ToInt64() + (x * Marshal.SizeOf(typeof(BSSDK.BEUserHdr)))), typeof(BSSDK.BEUserHdr));
                     fingers = GetUserTemplates(userData[x].userID, userData[x].numOfFinger);
 
                     int privilege = 0;
-                    if (userData[x].securityLevel == 241)
+                    if (userData[x].adminLevel == 241)
                     {
                         privilege = 0;
                     }
-                    else if (userData[x].securityLevel == 240)
+                    else if (userData[x].adminLevel == 240)
                     {
                         privilege = 1;
                     }
@@ -684,7 +684,7 @@ namespace SupremaXpassConnector
                 cardCustomID = 1;
             }
 
-            alluserData.Rows.Add(userData.userID, "", "", (int)userData.securityLevel,
+            alluserData.Rows.Add(userData.userID, "", "", userData.adminLevel == 240 ? 1 : 0,
                 true, userData.cardID.ToString(), alluserFingers.Copy(), true, cardCustomID, new DataTable(), new DataTable());
 
 
@@ -762,7 +762,7 @@ namespace SupremaXpassConnector
                 do
                 {
                     IntPtr ptrarrLogRecord =
-                        new IntPtr(ptrLogRecords.ToInt32() + (totalRecordFetched * Marshal.SizeOf(typeof(BSSDK.BSLogRecord))));
+                        new IntPtr(ptrLogRecords.ToInt64() + (totalRecordFetched * Marshal.SizeOf(typeof(BSSDK.BSLogRecord))));
 
                     if (totalRecordFetched == 0)
                     {
@@ -782,7 +782,7 @@ namespace SupremaXpassConnector
                 } while (recordFetched == 8192);
                 for (int z = 0; z < totalRecordFetched; z++)
                 {
-                    BSSDK.BSLogRecord tempRecord = (BSSDK.BSLogRecord)Marshal.PtrToStructure(new IntPtr(ptrLogRecords.ToInt32() + (z * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)))), typeof(BSSDK.BSLogRecord));
+                    BSSDK.BSLogRecord tempRecord = (BSSDK.BSLogRecord)Marshal.PtrToStructure(new IntPtr(ptrLogRecords.ToInt64() + (z * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)))), typeof(BSSDK.BSLogRecord));
 
                     if (tempRecord.userID > 0 && tempRecord.userID < Int32.MaxValue)
                     {
@@ -919,7 +919,7 @@ namespace SupremaXpassConnector
                 byte[] name = Encoding.Default.GetBytes(ACCESS_TZ_NAME + "_" + timeZoneNumber.ToString());
                 Buffer.BlockCopy(name, 0, timeSchedule.name, 0, name.Length);
 
-                timeSchedule.scheduleID = 1;
+                timeSchedule.scheduleID = timeZoneNumber;
                 DeviceConnections.DayScheduleBlock dsb = new DeviceConnections.DayScheduleBlock();
 
                 int i = -1;
