@@ -12,7 +12,7 @@ namespace SupremaXpassConnector
     public static class BSSDK
     {
         public const int BS_SUCCESS = 0;
-        public const int BS_ERROR = -1;
+        private const int BS_ERROR = -1;
         public const byte BS_LOG_EVENT_NO_RECORD = 0xFF;
         private const int TEMPLATE_SIZE = 384;
         private const int LOG_CACHE_SIZE = 128;

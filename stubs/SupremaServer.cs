@@ -155,12 +155,9 @@ namespace SupremaServer
                 return null;
             }
             DataTable users = reader.Users.Copy();
-            foreach (DataRow row in users.Rows)
+            for (int i = 0; i < users.Rows.Count && !getFingerPrints; i++)
             {
-                if (!getFingerPrints)
-                {
-                    row["Fingers"] = AccessUtils.AccessUtils.GenerateFingerTable();
-                }
+                users.Rows[i]["Fingers"] = AccessUtils.AccessUtils.GenerateFingerTable();
             }
             return users;
         }

@@ -85,13 +85,14 @@ namespace SupremaXpassConnector.Tests
         [Fact]
         public void ConnectChecksTheReaderAndClearsItsLogCache()
         {
-            _reader.Verify(5, 1, 0);
+            BSSDK.Reader reader = BSSDK.AddReader("127.0.0.1", Interlocked.Increment(ref _lastPort), SERIAL);
+            reader.Verify(5, 1, 0);
             string connected = null;
-            Connector connector = NewConnector(_reader.Port, SERIAL, 0, null);
+            Connector connector = NewConnector(reader.Port, SERIAL, 0, null);
             connector.ConnectedDevice += (s, id) => connected = id;
             Assert.True(connector.ConnectEthernet());
             Assert.Equal("7", connected);
-            Assert.Empty(_reader.LogCache);
+            Assert.Empty(reader.LogCache);
             Assert.True(connector.CheckConnection());
             connector.StopRealTimeReads();
         }
