@@ -74,6 +74,7 @@ namespace SupremaXpassConnector
                         UserVerify(this,new DeviceConnVerifyEventArgs(_idDevice, _name,_ip,Convert.ToInt32( tempRecord.userID),Convert.ToInt32( tempRecord.eventType), movDate,1, "-1", "-1", tempRecord.tnaEvent));
                     }
                 }
+                Marshal.FreeHGlobal(ptrRecords);
             }
             catch (Exception ex)
             {                
@@ -684,8 +685,8 @@ namespace SupremaXpassConnector
                 cardCustomID = 1;
             }
 
-            alluserData.Rows.Add(userData.userID, "", "", userData.adminLevel == 240 ? 1 : 0,
-                true, userData.cardID.ToString(), alluserFingers.Copy(), true, cardCustomID, new DataTable(), new DataTable());
+            alluserData.Rows.Add(userData.userID, "", System.Text.Encoding.UTF8.GetString(userData.password).Replace("\0", string.Empty), userData.adminLevel == 240 ? 1 : 0,
+                !Convert.ToBoolean(userData.disabled), userData.cardID.ToString(), alluserFingers.Copy(), true, cardCustomID, new DataTable(), new DataTable());
 
 
             return alluserData;
@@ -1076,7 +1077,7 @@ namespace SupremaXpassConnector
                 throw new Exception();
             }
             BSSDK.BEUserHdr userData = (BSSDK.BEUserHdr)Marshal.PtrToStructure(ptrInfoStructure, typeof(BSSDK.BEUserHdr));
-            userData.accessGroupMask = 16777216;
+            userData.accessGroupMask = 0xffffff00 + (uint)userGroup;
             Marshal.FreeHGlobal(ptrInfoStructure);
 
             IntPtr ptrUserStructure = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BSSDK.BSUserHdrEx)));

@@ -206,7 +206,7 @@ namespace SupremaXpassConnector.Tests
         {
             byte[] templates = EnrolAna();
             DataRow ana = Assert.Single(_connector.GetUserInfo(42).Rows.Cast<DataRow>());
-            Assert.Equal(new object[] { 42, 1, "987654", 3 }, new[] { ana["EnrollNumber"], ana["Privilege"], ana["CardNumber"], ana["CardCustomID"] });
+            Assert.Equal(new object[] { 42, "1234", 1, false, "987654", 3 }, new[] { ana["EnrollNumber"], ana["Password"], ana["Privilege"], ana["Enabled"], ana["CardNumber"], ana["CardCustomID"] });
             DataTable fingers = (DataTable)ana["Fingers"];
             Assert.Equal(2, fingers.Rows.Count);
             Assert.Equal(templates.Skip(768), (byte[])fingers.Rows[1]["TemplateBytes"]);
@@ -278,11 +278,11 @@ namespace SupremaXpassConnector.Tests
         }
 
         [Fact]
-        public void SetUserGroupKeepsTheUsersFingers()
+        public void SetUserGroupPutsTheUserInTheGroupAndKeepsItsFingers()
         {
             byte[] templates = EnrolAna();
-            Assert.True(_connector.SetUserGroup(42, "1", 1));
-            Assert.Equal(16777216u, _reader.Users[42].Header.accessGroupMask);
+            Assert.True(_connector.SetUserGroup(42, "1", 4));
+            Assert.Equal(0xFFFFFF04u, _reader.Users[42].Header.accessGroupMask);
             Assert.Equal(templates, _reader.Users[42].Templates);
         }
 
