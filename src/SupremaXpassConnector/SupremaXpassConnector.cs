@@ -416,7 +416,7 @@ namespace SupremaXpassConnector
                 info.numOfFinger = (UInt16)numberOfFingers;
                 info.userID = (UInt32)enrollNumber;
                 info.securityLevel = 260;
-                info.opMode = (byte)0;
+                info.opMode = 0;
                 info.cardCustomID = (byte)0;
                 info.version = 0x13; //19
                 info.accessGroupMask = 0xffffff00;
@@ -866,7 +866,7 @@ namespace SupremaXpassConnector
 
             if (delay > 0)
             {
-                Timer delayTime = new Timer((double)delay);
+                Timer delayTime = new Timer(delay);
                 delayTime.Elapsed += delayTime_Elapsed;
                 try
                 {
@@ -1014,12 +1014,12 @@ namespace SupremaXpassConnector
                     throw new Exception();
                 }
                 BSSDK.BSAccessGroupEx accessGroup = new BSSDK.BSAccessGroupEx();
-                accessGroup.groupID = (int)groupId;
+                accessGroup.groupID = groupId;
                 accessGroup.name = Encoding.Unicode.GetBytes(ACCESS_GROUP_NAME + "_" + groupId);
                 accessGroup.numOfReader = 1;
                 accessGroup.readerID = new UInt32[32];
                 accessGroup.scheduleID = new int[32];
-                accessGroup.readerID[0] = (uint)_serialNumber;
+                accessGroup.readerID[0] = _serialNumber;
 
                 for (int i = 0; i < timeZoneIds.Count; i++)
                     accessGroup.scheduleID[i] = (int)timeZoneIds[i];
