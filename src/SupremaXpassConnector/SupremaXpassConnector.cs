@@ -56,7 +56,6 @@ namespace SupremaXpassConnector
             try
             {
                 IntPtr ptrRecords = Marshal.AllocHGlobal(128 * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)));
-                BSSDK.BSLogRecord[] Records = new BSSDK.BSLogRecord[128];
 
                 //read from device
                 Int32 numberOfLogsRead = 0;
@@ -393,8 +392,6 @@ namespace SupremaXpassConnector
                 }
 
 
-                byte[] TmpTemplate = new byte[TEMPLATE_SIZE];
-
                 StopRealTimeReads();
                 Thread.Sleep(200);
                 if (templates.Length == 0)
@@ -716,8 +713,7 @@ namespace SupremaXpassConnector
 
                 string version = string.Empty;
                 IntPtr ptrInfoStructures = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BSSDK.BSSysInfoConfig)));
-                BSSDK.BSSysInfoConfig BSSysInfo = new BSSDK.BSSysInfoConfig();
-                BSSysInfo = (BSSDK.BSSysInfoConfig)Marshal.PtrToStructure(ptrInfoStructures, typeof(BSSDK.BSSysInfoConfig));
+                BSSDK.BSSysInfoConfig sysInfo = (BSSDK.BSSysInfoConfig)Marshal.PtrToStructure(ptrInfoStructures, typeof(BSSDK.BSSysInfoConfig));
                 Marshal.FreeHGlobal(ptrInfoStructures);
                 return version;
             }
@@ -921,7 +917,7 @@ namespace SupremaXpassConnector
                 Buffer.BlockCopy(name, 0, timeSchedule.name, 0, name.Length);
 
                 timeSchedule.scheduleID = timeZoneNumber;
-                DeviceConnections.DayScheduleBlock dsb = new DeviceConnections.DayScheduleBlock();
+                DeviceConnections.DayScheduleBlock dsb;
 
                 int i = -1;
 
@@ -1421,8 +1417,6 @@ namespace SupremaXpassConnector
         {
             try
             {
-                var strResult = string.Empty;
-
                 byte[] tmpTemplate2 = new byte[TEMPLATE_SIZE];
                 byte[] templatesBytes = new byte[TEMPLATE_SIZE * 2];
                 int result = 0;
@@ -1466,8 +1460,6 @@ namespace SupremaXpassConnector
                     return templateBytes;    
                 }
 
-
-            var strResult = string.Empty;
 
             byte[] tmpTemplate2 = new byte[TEMPLATE_SIZE];
             int result = 0;
