@@ -337,10 +337,10 @@ namespace SupremaXpassConnector
                 }
                 else
                 {
-                    var offset = TimeZoneInfo.Local;
-                    var tickString = offset.BaseUtcOffset;
+                    var localZone = TimeZoneInfo.Local;
+                    var baseUtcOffset = localZone.BaseUtcOffset;
                     var newDate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
-                    newDate = newDate.AddHours(timeZoneGMT - tickString.Hours);
+                    newDate = newDate.AddHours(timeZoneGMT - baseUtcOffset.Hours);
                     sysTime = (int)(((newDate.Ticks) - new DateTime(1970, 1, 1).Ticks) / 10000000);
                 }
                 
@@ -647,8 +647,8 @@ namespace SupremaXpassConnector
                return _supremaServer.ReadUser(_ip, ID);    
             }
 
-            DataTable alluserData = AccessUtils.AccessUtils.GenerateUserInformationTable();
-            DataTable alluserFingers = AccessUtils.AccessUtils.GenerateFingerTable();
+            DataTable userInfoTable = AccessUtils.AccessUtils.GenerateUserInformationTable();
+            DataTable userFingers = AccessUtils.AccessUtils.GenerateFingerTable();
             
             byte[] templates = new byte[3840];
 
@@ -669,7 +669,7 @@ namespace SupremaXpassConnector
             for (int x = 0; x < userData.numOfFinger; x++)
             {
                 Buffer.BlockCopy(templates, (x * TEMPLATE_SIZE) * 2, templateData, 0, TEMPLATE_SIZE * 2);
-                alluserFingers.Rows.Add(x, string.Empty, TEMPLATE_SIZE * 2, templateData.Clone());
+                userFingers.Rows.Add(x, string.Empty, TEMPLATE_SIZE * 2, templateData.Clone());
             }
 
             int cardCustomID = 1;
@@ -682,11 +682,11 @@ namespace SupremaXpassConnector
                 cardCustomID = 1;
             }
 
-            alluserData.Rows.Add(userData.userID, "", System.Text.Encoding.UTF8.GetString(userData.password).Replace("\0", string.Empty), userData.adminLevel == 240 ? 1 : 0,
-                !Convert.ToBoolean(userData.disabled), userData.cardID.ToString(), alluserFingers.Copy(), true, cardCustomID, new DataTable(), new DataTable());
+            userInfoTable.Rows.Add(userData.userID, "", System.Text.Encoding.UTF8.GetString(userData.password).Replace("\0", string.Empty), userData.adminLevel == 240 ? 1 : 0,
+                !Convert.ToBoolean(userData.disabled), userData.cardID.ToString(), userFingers.Copy(), true, cardCustomID, new DataTable(), new DataTable());
 
 
-            return alluserData;
+            return userInfoTable;
         }
 
         /// <summary>
@@ -928,16 +928,16 @@ namespace SupremaXpassConnector
 
                     i = (int)dow;
 
-                    DeviceConnections.DayScheduleBlockCollection dst = (DeviceConnections.DayScheduleBlockCollection)weekTimeZone[dow];
+                    DeviceConnections.DayScheduleBlockCollection dayBlocks = (DeviceConnections.DayScheduleBlockCollection)weekTimeZone[dow];
 
-                    if (dst.Count > 5)
+                    if (dayBlocks.Count > 5)
                         throw new Exception();
 
                        
                         timeSchedule.timeCode[i].codeElement = new BSSDK.BSTimeCodeElemEx[5];
-                    for (int z = 0; z < dst.Count; z++)
+                    for (int z = 0; z < dayBlocks.Count; z++)
                     {
-                        dsb = dst[z];
+                        dsb = dayBlocks[z];
                         timeSchedule.timeCode[i].codeElement[z].startTime = (UInt16)(dsb.StartHour.Hour * 60 + dsb.StartHour.Minute);
                         timeSchedule.timeCode[i].codeElement[z].endTime = (UInt16)(dsb.StopHour.Hour * 60 + dsb.StopHour.Minute);
                     }
@@ -975,13 +975,13 @@ namespace SupremaXpassConnector
             foreach (DayOfWeek dayweek in weekTimeZone.Keys)
             {
                 DeviceConnections.DayScheduleBlockCollection col = (DeviceConnections.DayScheduleBlockCollection)weekTimeZone[dayweek];
-                SupremaServer.DayScheduleBlockCollection RecordCol = new SupremaServer.DayScheduleBlockCollection();
+                SupremaServer.DayScheduleBlockCollection supremaCol = new SupremaServer.DayScheduleBlockCollection();
                 for (int i = 0; i < col.Count; i++)
                 {
-                    RecordCol.Add(new SupremaServer.DayScheduleBlock(dayweek, col[i].StartHour, col[i].StopHour));
+                    supremaCol.Add(new SupremaServer.DayScheduleBlock(dayweek, col[i].StartHour, col[i].StopHour));
                 }
                 if (!converted.ContainsKey(dayweek))
-                    converted.Add(dayweek, RecordCol);
+                    converted.Add(dayweek, supremaCol);
             }
 
             return converted;
